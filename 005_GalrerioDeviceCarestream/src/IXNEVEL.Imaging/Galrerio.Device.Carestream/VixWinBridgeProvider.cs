@@ -24,15 +24,16 @@ namespace Galrerio.Device.Carestream {
             _installPath = device.File;
 
             var safeNo = CleanId(_currentPatient.PatientNo, device.PatNoLength);
+            var args = "";
             try {
-                var args = "-I " + safeNo;
+                args = "-I " + safeNo;
                 args += " -N " + Tidy(_currentPatient.Firstname) + "^" + Tidy(_currentPatient.Lastname);
             } catch (Exception) {
                 return;
             }
 
             try {
-                Process.Start(_installPath, "-I\"" + device.Setting + "\"");
+                Process.Start(_installPath, args);
             } catch (Exception) {
             }
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);

@@ -1,0 +1,6 @@
+namespace Galrerio.Clients.Contract
+{
+    public interface ILogView
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galrerio.Clients.Contract
+{
+    public interface IMainForm
+    {
+        void GetFocus();
+    }
+}

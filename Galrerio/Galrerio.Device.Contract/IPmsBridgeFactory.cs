@@ -1,0 +1,7 @@
+namespace Galrerio.Device.Contract
+{
+    public interface IPmsBridgeFactory
+    {
+        IPmsBridgeProvider GetBridge(string name);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Galrerio.Device.Contract
+{
+    public interface IPmsTwainFactory
+    {
+        IPmsTwainProvider GetBridge(string name);
+    }
+}
