@@ -2,12 +2,16 @@ using System;
 using System.IO;
 using Galrerio.Device.Carestream;
 using Galrerio.Device.Contract;
+using Galrerio.Device.Digora;
 using Galrerio.Device.Durr;
 using Galrerio.Device.Generic;
 using Galrerio.Device.Kavo;
 using Galrerio.Device.Meyer;
 using Galrerio.Device.MyRay;
+using Galrerio.Device.NewTom;
+using Galrerio.Device.Romexis;
 using Galrerio.Device.Scanora;
+using Galrerio.Device.Sirona;
 using Galrerio.Device.Sopro;
 using Galrerio.Device.Vatech;
 using Galrerio.Device.VistaSoft;
@@ -26,6 +30,11 @@ namespace Galrerio.Tests
         [InlineData(typeof(CarestreamBridgeProvider), "–I{setting}|", "[PATIENT]\r\nID=00042\r\nFIRSTNAME=John\r\nLASTNAME=Doe")]
         [InlineData(typeof(VixWinBridgeProvider), "-I|00042|-N|John^Doe|", null)]
         [InlineData(typeof(GenericBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
+        [InlineData(typeof(DigoraBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
+        [InlineData(typeof(SidexisBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
+        [InlineData(typeof(CerecBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
+        [InlineData(typeof(RomexisBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
+        [InlineData(typeof(NewTomNNTBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
         [InlineData(typeof(CliniviewBridgeProvider), "00042;John;Doe;00042;01/02/1980|", null)]
         [InlineData(typeof(DexisBridgeProvider), "@{setting}|", "PN=00042\r\nLN=Doe\r\nFN=John\r\nBD=1/2/1980")]
         [InlineData(typeof(MeyerBridgeProvider), "--Ultimo|", "Name=John Doe\r\nID=00042\r\n")]
