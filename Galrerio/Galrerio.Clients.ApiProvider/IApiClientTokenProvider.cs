@@ -1,0 +1,7 @@
+namespace Galrerio.Clients.ApiProvider
+{
+    public interface IApiClientTokenProvider
+    {
+        string GetAccessToken();
+    }
+}
