@@ -3,6 +3,7 @@
 // folder), and the bridges' SignalR 2 hub. Started with --ClientId and --ClientSecret; --BlobFolder is optional.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Nodes;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -11,13 +12,16 @@ var clientId = app.Configuration["ClientId"];
 var clientSecret = app.Configuration["ClientSecret"];
 var blobFolder = app.Configuration["BlobFolder"] ?? Path.Combine(Path.GetTempPath(), "cloud-stand-in-blobs");
 Directory.CreateDirectory(blobFolder);
-var tokens = new ConcurrentDictionary<string, DateTime>();
 var medias = new ConcurrentDictionary<string, MediaRecord>();
+
+// A token is its expiry signed with the client secret, so that it stays valid when the stand-in restarts.
+string Sign(string expires) => Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(clientSecret ?? ""), Encoding.UTF8.GetBytes(expires)));
 
 bool Authorized(HttpContext context)
 {
-    var header = context.Request.Headers.Authorization.ToString();
-    return header.StartsWith("Bearer ") && tokens.TryGetValue(header.Substring(7), out var expires) && expires > DateTime.UtcNow;
+    var token = context.Request.Headers.Authorization.ToString().Split(' ', '.');
+    return token.Length == 3 && token[0] == "Bearer" && token[2] == Sign(token[1])
+        && long.TryParse(token[1], out var expires) && DateTime.UtcNow.Ticks < expires;
 }
 
 app.MapPost("/token", async (HttpContext context) =>
@@ -25,13 +29,12 @@ app.MapPost("/token", async (HttpContext context) =>
     var form = await context.Request.ReadFormAsync();
     if (form["grant_type"] != "client_credentials" || form["client_id"] != clientId || form["client_secret"] != clientSecret)
         return Results.Json(new { error = "invalid_client" }, statusCode: 401);
-    var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
     var issued = DateTime.UtcNow;
-    tokens[token] = issued.AddHours(1);
+    var expires = issued.AddHours(1).Ticks.ToString();
     return Results.Json(new JsonObject
     {
-        ["access_token"] = token, ["token_type"] = "bearer", ["client_id"] = clientId, ["scope"] = "media",
-        [".issued"] = issued.ToString("o"), [".expires"] = tokens[token].ToString("o")
+        ["access_token"] = expires + "." + Sign(expires), ["token_type"] = "bearer", ["client_id"] = clientId, ["scope"] = "media",
+        [".issued"] = issued.ToString("o"), [".expires"] = issued.AddHours(1).ToString("o")
     });
 });
 
@@ -72,6 +75,8 @@ app.MapPut("/blobs/{id}", async (HttpContext context, string id, string sig) =>
 app.MapGet("/blobs/{id}", (string id, string sig) =>
     medias.TryGetValue(id, out var media) && media.AccessKeyUri.EndsWith("?sig=" + sig) && File.Exists(Path.Combine(blobFolder, id))
         ? Results.File(Path.Combine(blobFolder, id), media.ContentType ?? "application/octet-stream") : Results.NotFound());
+
+BridgeHub.Map(app, Authorized);
 
 app.Run();
 
