@@ -26,9 +26,17 @@ namespace Galrerio.Clients.ApiProvider
 
         public async Task<IList<Media>> ListAsync()
         {
-            using (var client = CreateClient())
+            try
             {
-                return _jsonSerializeProvider.Deserialize<List<Media>>(await client.DownloadStringTaskAsync($"{_apiServiceUrl}/medias"));
+                using (var client = CreateClient())
+                {
+                    return _jsonSerializeProvider.Deserialize<List<Media>>(await client.DownloadStringTaskAsync($"{_apiServiceUrl}/medias"));
+                }
+            }
+            catch (WebException exception)
+            {
+                // Surfaced without its socket error, so that its status tells a network failure from the others.
+                throw new WebException(exception.Message, null, exception.Status, exception.Response);
             }
         }
 

@@ -64,8 +64,8 @@ namespace Galrerio.Clients.HubProvider
                     (rId, bId, patientId, patientNo, firstName, lastName, dateOfBirth) => _onBridgeRequestInit?.Invoke(rId, bId, patientId, patientNo, firstName, lastName, dateOfBirth));
                 _proxy.On<string>("ResponsePing", response => _onResponsePing?.Invoke(response));
                 _connection.Error += exception => ConnectionError?.Invoke(exception, EventArgs.Empty);
-                _connection.Closed += () => Disconnected?.Invoke(this, EventArgs.Empty);
                 _connection.Start(GetClientTransport()).Wait();
+                _connection.Closed += () => Disconnected?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception exception)
             {
