@@ -16,11 +16,12 @@ namespace Galrerio.Tests
         public string Source { get; set; }
 
         // A device whose application is a script that records the arguments it gets, and whose setting file sits beside it.
-        public static TestDevice Recording(string patNoLength = "5")
+        public static TestDevice Recording(string patNoLength = "5", string folder = null)
         {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            folder = folder ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var script = Path.Combine(folder, "app.sh");
+            System.IO.File.Delete(script + ".args");
             System.IO.File.WriteAllText(script, "#!/bin/sh\nprintf '%s|' \"$@\" > \"$0.args\"\n");
             System.Diagnostics.Process.Start("chmod", $"+x \"{script}\"").WaitForExit();
             return new TestDevice { File = script, Setting = Path.Combine(folder, "patient.ini"), PatNoLength = patNoLength };
