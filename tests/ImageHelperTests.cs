@@ -11,9 +11,14 @@ namespace Galrerio.Tests
 {
     public class ImageHelperTests
     {
-        [Fact]
-        public void ReadsSizeFormatAndExifByBytesAndByPath()
+        private bool _motorola;
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReadsSizeFormatAndExifByBytesAndByPath(bool motorola)
         {
+            _motorola = motorola;
             var bytes = JpegWithExif();
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
             File.WriteAllBytes(path, bytes);
@@ -42,18 +47,18 @@ namespace Galrerio.Tests
             Assert.Null(meta.ImageExif);
         }
 
-        private static byte[] JpegWithExif()
+        private byte[] JpegWithExif()
         {
             var ifd0 = new (int, int, byte[])[]
             {
                 (0x010F, 2, Ascii("Acme")), (0x0110, 2, Ascii("X1")), (0x0131, 2, Ascii("Sw 1")),
                 (0x0132, 2, Ascii("2020:01:02 03:04:05")), (0x013B, 2, Ascii("Dr Who")), (0x8769, 4, new byte[4])
             };
-            ifd0[5].Item3 = BitConverter.GetBytes(8 + Ifd(8, ifd0).Length);
+            ifd0[5].Item3 = InOrder(BitConverter.GetBytes(8 + Ifd(8, ifd0).Length));
             var exif = Ifd(8 + Ifd(8, ifd0).Length,
-                (0x829A, 5, Rational(1, 60)), (0x829D, 5, Rational(28, 10)), (0x8827, 3, BitConverter.GetBytes((ushort)200)),
+                (0x829A, 5, Rational(1, 60)), (0x829D, 5, Rational(28, 10)), (0x8827, 3, InOrder(BitConverter.GetBytes((ushort)200))),
                 (0x9003, 2, Ascii("2019:12:31 23:59:58")), (0x920A, 5, Rational(50, 1)));
-            var tiff = new byte[] { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0 }.Concat(Ifd(8, ifd0)).Concat(exif).ToArray();
+            var tiff = (_motorola ? new byte[] { 0x4D, 0x4D, 0, 0x2A, 0, 0, 0, 8 } : new byte[] { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0 }).Concat(Ifd(8, ifd0)).Concat(exif).ToArray();
             var payload = Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff).ToArray();
             var jpeg = new MemoryStream();
             new Bitmap(7, 5).Save(jpeg, ImageFormat.Jpeg);
@@ -61,23 +66,23 @@ namespace Galrerio.Tests
             return jpeg.ToArray().Take(2).Concat(app1).Concat(payload).Concat(jpeg.ToArray().Skip(2)).ToArray();
         }
 
-        private static byte[] Ifd(int offset, params (int Tag, int Type, byte[] Value)[] entries)
+        private byte[] Ifd(int offset, params (int Tag, int Type, byte[] Value)[] entries)
         {
             var head = new MemoryStream();
             var data = new MemoryStream();
             var writer = new BinaryWriter(head);
-            writer.Write((ushort)entries.Length);
+            writer.Write(InOrder(BitConverter.GetBytes((ushort)entries.Length)));
             var dataStart = offset + 2 + 12 * entries.Length + 4;
             foreach (var entry in entries)
             {
-                writer.Write((ushort)entry.Tag);
-                writer.Write((ushort)entry.Type);
-                writer.Write(entry.Type == 2 ? entry.Value.Length : 1);
+                writer.Write(InOrder(BitConverter.GetBytes((ushort)entry.Tag)));
+                writer.Write(InOrder(BitConverter.GetBytes((ushort)entry.Type)));
+                writer.Write(InOrder(BitConverter.GetBytes(entry.Type == 2 ? entry.Value.Length : 1)));
                 if (entry.Value.Length <= 4)
                     writer.Write(entry.Value.Concat(new byte[4 - entry.Value.Length]).ToArray());
                 else
                 {
-                    writer.Write(dataStart + (int)data.Length);
+                    writer.Write(InOrder(BitConverter.GetBytes(dataStart + (int)data.Length)));
                     data.Write(entry.Value, 0, entry.Value.Length);
                 }
             }
@@ -88,6 +93,9 @@ namespace Galrerio.Tests
 
         private static byte[] Ascii(string value) => Encoding.ASCII.GetBytes(value + "\0");
 
-        private static byte[] Rational(int numerator, int denominator) => BitConverter.GetBytes(numerator).Concat(BitConverter.GetBytes(denominator)).ToArray();
+        private byte[] Rational(int numerator, int denominator) => InOrder(BitConverter.GetBytes(numerator)).Concat(InOrder(BitConverter.GetBytes(denominator))).ToArray();
+
+        // The test's EXIF is written in Intel order ("II") or, for _motorola, in Motorola order ("MM")
+        private byte[] InOrder(byte[] littleEndian) => _motorola ? Enumerable.Reverse(littleEndian).ToArray() : littleEndian;
     }
 }

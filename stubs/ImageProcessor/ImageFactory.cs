@@ -1,11 +1,13 @@
 // Stand-in for ImageProcessor's ImageFactory (the package is not served here): only the members that
 // ImageHelper calls, reading the real image and its EXIF property items through System.Drawing.
+// Numeric EXIF values of a big-endian ("MM") image are put into the machine's byte order, as GDI+ hands them over.
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 namespace ImageProcessor
 {
@@ -49,13 +51,37 @@ namespace ImageProcessor
                 ExifPropertyItems.Clear();
                 if (_preserveExifData)
                 {
+                    var swap = IsBigEndian(imagePath) == BitConverter.IsLittleEndian;
                     foreach (var item in image.PropertyItems)
                     {
+                        if (swap)
+                        {
+                            ToOtherByteOrder(item);
+                        }
                         ExifPropertyItems[item.Id] = item;
                     }
                 }
             }
             return this;
+        }
+
+        // The TIFF header, at the start of a TIFF file or after a JPEG's Exif APP1 marker, names the byte order
+        private static bool IsBigEndian(string imagePath)
+        {
+            var header = Encoding.ASCII.GetString(File.ReadAllBytes(imagePath).Take(65536).ToArray());
+            return header.StartsWith("MM") || header.Contains("Exif\0\0MM");
+        }
+
+        private static void ToOtherByteOrder(PropertyItem item)
+        {
+            // Shorts 2 bytes; longs, floats and each half of a rational 4; doubles 8; bytes, ASCII and undefined stay
+            var size = new[] { 3, 8 }.Contains(item.Type) ? 2 : new[] { 4, 5, 9, 10, 11 }.Contains(item.Type) ? 4 : item.Type == 12 ? 8 : 0;
+            var value = item.Value;
+            for (var i = 0; size > 0 && i + size <= value.Length; i += size)
+            {
+                Array.Reverse(value, i, size);
+            }
+            item.Value = value;
         }
 
         public void Dispose()
