@@ -68,8 +68,12 @@ namespace ImageProcessor
         // The TIFF header, at the start of a TIFF file or after a JPEG's Exif APP1 marker, names the byte order
         private static bool IsBigEndian(string imagePath)
         {
-            var header = Encoding.ASCII.GetString(File.ReadAllBytes(imagePath).Take(65536).ToArray());
-            return header.StartsWith("MM") || header.Contains("Exif\0\0MM");
+            var bytes = new byte[65536];
+            using (var stream = File.OpenRead(imagePath))
+            {
+                var header = Encoding.ASCII.GetString(bytes, 0, stream.Read(bytes, 0, bytes.Length));
+                return header.StartsWith("MM") || header.Contains("Exif\0\0MM");
+            }
         }
 
         private static void ToOtherByteOrder(PropertyItem item)
