@@ -14,9 +14,11 @@ using CoreMediaBridge.View;
 using Galrerio.Clients.ApiProvider;
 using Galrerio.Clients.ApiProvider.Common;
 using Galrerio.Clients.Contract;
+using Galrerio.Clients.Service;
 using Galrerio.MediaModule.ImageProcessing;
 using Newtonsoft.Json.Linq;
 using Ninject;
+using Ninject.Parameters;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -105,6 +107,37 @@ namespace Galrerio.Tests
             var media = Task.Run(() => _kernel.Get<IMediaApiProvider>().ListAsync()).Result.Single(m => m.Identifier == (string)report[3]);
             Assert.Equal(File.ReadAllBytes(items[0].SubItems[1].Text), new WebClient().DownloadData(media.AccessKeyUri));
             Assert.Equal(2, _focused);
+        }
+
+        [Fact]
+        public void TwainUploadFailureIsReportedAndNotListed()
+        {
+            _hubClient.StopHub();
+            var unreachableApi = new MediaApiProvider("http://127.0.0.1:1/api", _kernel.Get<IApiClientTokenProvider>(), new JsonSerializeProvider(), new ImageHelper());
+            var kernel = new StandardKernel();
+            kernel.Load(typeof(Module).Assembly);
+            var hubClient = (IHubClient)kernel.Get(typeof(IHubClient), null,
+                new[] { new ConstructorArgument("mediaService", new MediaService(unreachableApi, _kernel.Get<IBlobStorageProvider>())) });
+            var logView = new LogView();
+            hubClient.SetMainForm(this);
+            hubClient.SetFileListView(logView);
+            hubClient.StartHub();
+            try
+            {
+                var device = ConfigurationManager.AppSettings["TwainDeviceFolder"];
+                Directory.CreateDirectory(device);
+                new Bitmap(8, 6).Save(Path.Combine(device, "scan.bmp"), ImageFormat.Bmp);
+
+                PostBridgeRequest(_rId + "-5", "Scanner");
+
+                Assert.Equal(new[] { "Device is ready! Waiting to Acquire...", "Media acquired! Uploading media...", "Media upload failed!" },
+                    Notified(_rId + "-5", "NotifyBridgeProgress", 3).Select(a => (string)a[1]));
+                Assert.Empty(((ListView)logView.Controls[0]).Items);
+            }
+            finally
+            {
+                hubClient.StopHub();
+            }
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Galrerio.Tests
         // {setting} stands for the device's setting file; null args: the application is not started.
         [Theory]
         [InlineData(typeof(CSImagingBridgeProvider), "-NDoe|-FJohn|-B02011980|-D00042|", null)]
-        [InlineData(typeof(CarestreamBridgeProvider), "–I{setting}|", "[PATIENT]\r\nID=00042\r\nFIRSTNAME=John\r\nLASTNAME=Doe")]
+        [InlineData(typeof(CarestreamBridgeProvider), "-I{setting}|", "[PATIENT]\r\nID=00042\r\nFIRSTNAME=John\r\nLASTNAME=Doe")]
         [InlineData(typeof(VixWinBridgeProvider), "-I|00042|-N|John^Doe|", null)]
         [InlineData(typeof(GenericBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]
         [InlineData(typeof(DigoraBridgeProvider), "00042|Doe|John|01-Feb-1980|", null)]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Galrerio.Clients.Util.Extensions;
@@ -47,6 +48,17 @@ namespace Galrerio.Tests
 
             Assert.Equal(new[] { "INFO", "FATAL", "ERROR", "DEBUG", "WARN", "WARN", "WARN", "WARN" },
                 appender.GetEvents().Where(e => e.LoggerName == "TestLogger").Select(e => e.Level.Name));
+        }
+
+        [Fact]
+        public void AzureLoggerTracksPropertiesThatShareAKey()
+        {
+            var logger = new AzureLogger("Development", false, "", "00000000-0000-0000-0000-000000000000");
+            var source = new Dictionary<string, string> { { "Source", "A" } };
+            var sameKey = new Dictionary<string, string> { { "Source", "B" } };
+
+            Assert.Null(Record.Exception(() => logger.TrackException(new Exception("failed"), source, sameKey)));
+            Assert.Null(Record.Exception(() => logger.TrackEvent("event", source, sameKey)));
         }
 
         [Theory]

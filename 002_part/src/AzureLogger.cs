@@ -70,7 +70,7 @@ namespace Galrerio.Clients.Util.Logger
                 var propertiesDic = new Dictionary<string, string>();
                 foreach (var property in properties)
                 {
-                    property.ToList().ForEach(pair => propertiesDic.Add(pair.Key, pair.Value));
+                    property.ToList().ForEach(pair => propertiesDic[pair.Key] = pair.Value);
                 }
                 Telemetry.TrackException(exception, propertiesDic);
                 Telemetry.Flush();
@@ -97,7 +97,7 @@ namespace Galrerio.Clients.Util.Logger
                 var propertiesDic = new Dictionary<string, string>();
                 foreach (var property in properties)
                 {
-                    property.ToList().ForEach(pair => propertiesDic.Add(pair.Key, pair.Value));
+                    property.ToList().ForEach(pair => propertiesDic[pair.Key] = pair.Value);
                 }
                 Telemetry.TrackEvent(eventName, propertiesDic);
                 Telemetry.Flush();

@@ -54,6 +54,7 @@ namespace Galrerio.Clients.HubProvider
         {
             try
             {
+                _connection?.Dispose();
                 _connection = new HubConnection(_connectionUrl, new Dictionary<string, string> { { "clientId", _clientId } })
                 {
                     TraceWriter = _traceWriter

@@ -43,10 +43,11 @@ namespace Galrerio.Device.Carestream
 
       try
       {
-        Process.Start(_installPath, startparam);
+        Process.Start(_installPath, startparam)?.Dispose();
       }
       catch (Exception ex)
       {
+        throw;
       }
 
       if (_onOpenCompleted != null)

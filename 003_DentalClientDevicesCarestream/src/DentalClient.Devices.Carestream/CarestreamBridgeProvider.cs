@@ -43,15 +43,16 @@ namespace Galrerio.Device.Carestream
       }
       catch (Exception ex)
       {
-        return;
+        throw;
       }
 
       try
       {
-        Process.Start(_installPath, "–I\"" + device.Setting + "\"");
+        Process.Start(_installPath, "-I\"" + device.Setting + "\"")?.Dispose();
       }
       catch (Exception ex)
       {
+        throw;
       }
 
       if (_onOpenCompleted != null)

@@ -61,10 +61,11 @@ namespace Galrerio.Device.Scanora
             /* Start Scanora */
             try
             {
-                System.Diagnostics.Process.Start(_installPath);
+                System.Diagnostics.Process.Start(_installPath)?.Dispose();
             }
             catch (Exception)
             {
+                throw;
             }
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);

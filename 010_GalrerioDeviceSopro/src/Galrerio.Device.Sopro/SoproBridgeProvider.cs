@@ -26,14 +26,14 @@ namespace Galrerio.Device.Sopro
             _installPath = device.File;
             String patId = CleanId(_currentPatient.PatientNo, device.PatNoLength);
             String par = " " + patId;
-            par = par + " " + Tidy(_currentPatient.Lastname) + " " +  Tidy(_currentPatient.Firstname);
+            par = par + " \"" + Tidy(_currentPatient.Lastname) + "\" \"" +  Tidy(_currentPatient.Firstname) + "\"";
             try
             {
-                System.Diagnostics.Process.Start(_installPath, par);
+                System.Diagnostics.Process.Start(_installPath, par)?.Dispose();
             }
             catch
             {
-                // ignored
+                throw;
             }
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);

@@ -760,6 +760,15 @@ namespace CoreMediaBridge.Hub
                                     },
                                     GetAzureLogProperties()
                                 });
+                try
+                {
+                    await _hubServerProvider.NotifyBridgeProgress(requestId, "Media upload failed!");
+                }
+                catch (Exception exception)
+                {
+                    _logger.Log(32, "There was an error invoking bridge progress: " + exception.GetBaseException());
+                }
+                return;
             }
             try {
                 if (_fileListView != null) {

@@ -29,12 +29,13 @@ namespace Galrerio.Device.Carestream {
                 args = "-I " + safeNo;
                 args += " -N " + Tidy(_currentPatient.Firstname) + "^" + Tidy(_currentPatient.Lastname);
             } catch (Exception) {
-                return;
+                throw;
             }
 
             try {
-                Process.Start(_installPath, args);
+                Process.Start(_installPath, args)?.Dispose();
             } catch (Exception) {
+                throw;
             }
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }

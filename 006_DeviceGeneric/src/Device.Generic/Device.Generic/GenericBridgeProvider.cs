@@ -33,9 +33,9 @@ namespace Galrerio.Device.Generic
 
             try
             {
-                Process.Start(_installPath, lineContent);
+                Process.Start(_installPath, lineContent)?.Dispose();
             }
-            catch { }
+            catch { throw; }
 
             if (_onOpenCompleted != null)
             {

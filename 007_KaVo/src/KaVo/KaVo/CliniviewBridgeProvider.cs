@@ -5,6 +5,7 @@ using Galrerio.Entity.Clients.Configuration;
 using Galrerio.Entity.Clients.Medical;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 
 public class CliniviewBridgeProvider : IPmsBridgeProvider
@@ -21,14 +22,14 @@ public class CliniviewBridgeProvider : IPmsBridgeProvider
         _infoFilePath = device.File;
         string pmsPatNo = CleanId(_currentPatient.PatientNo, device.PatNoLength);
         var data =  $"{pmsPatNo};{_currentPatient.Firstname};{_currentPatient.Lastname};{pmsPatNo}";
-        if (_currentPatient.DateOfBirth.HasValue) data += $";{string.Format("{0:dd/MM/yyyy}", _currentPatient.DateOfBirth.Value)}";
+        if (_currentPatient.DateOfBirth.HasValue) data += $";{string.Format(CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", _currentPatient.DateOfBirth.Value)}";
         try
         {
-            Process.Start(_infoFilePath, QuoteArgument(data));
+            Process.Start(_infoFilePath, QuoteArgument(data))?.Dispose();
         }
         catch
         {
-            // Ignored
+            throw;
         }
 
         _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);

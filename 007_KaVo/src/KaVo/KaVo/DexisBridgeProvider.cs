@@ -5,6 +5,7 @@ using Galrerio.Entity.Clients.Configuration;
 using Galrerio.Entity.Clients.Medical;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -24,20 +25,20 @@ public class DexisBridgeProvider : IPmsBridgeProvider
         var enc = Encoding.GetEncoding(1252);
         using (var sw = new StreamWriter(device.Setting, false, enc))
         {
-            sw.WriteLine(_currentPatient.Lastname + ", " + _currentPatient.Firstname + "  " + (_currentPatient.DateOfBirth.HasValue ? string.Format("{0:d/M/yyyy}", _currentPatient.DateOfBirth.Value) : "") + "  (" + pmsPatNo + ")");
+            sw.WriteLine(_currentPatient.Lastname + ", " + _currentPatient.Firstname + "  " + (_currentPatient.DateOfBirth.HasValue ? string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy}", _currentPatient.DateOfBirth.Value) : "") + "  (" + pmsPatNo + ")");
             sw.WriteLine("PN=" + pmsPatNo);
             sw.WriteLine("LN=" + _currentPatient.Lastname);
             sw.WriteLine("FN=" + _currentPatient.Firstname);
             if (_currentPatient.DateOfBirth.HasValue)
-                sw.WriteLine("BD=" + string.Format("{0:d/M/yyyy}", _currentPatient.DateOfBirth.Value));
+                sw.WriteLine("BD=" + string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy}", _currentPatient.DateOfBirth.Value));
         }
         try
         {
-            Process.Start(_infoFilePath, $"\"@{device.Setting}\"");
+            Process.Start(_infoFilePath, $"\"@{device.Setting}\"")?.Dispose();
         }
         catch
         {
-            // Ignored
+            throw;
         }
         _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
     }

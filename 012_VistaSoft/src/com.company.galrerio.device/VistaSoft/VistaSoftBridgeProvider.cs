@@ -46,10 +46,11 @@ namespace Galrerio.Device.VistaSoft
             File.WriteAllText(_iniFile, importData, Encoding.GetEncoding(1252));
             try
             {
-                Process.Start(_installPath, _iniFile);
+                Process.Start(_installPath, "\"" + _iniFile + "\"")?.Dispose();
             }
             catch (Exception)
             {
+                throw;
             }
             if (_onOpenCompleted != null)
             {

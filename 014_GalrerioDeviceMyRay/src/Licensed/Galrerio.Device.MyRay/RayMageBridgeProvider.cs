@@ -33,9 +33,10 @@ namespace Galrerio.Device.MyRay {
 
 
             try {
-                Process.Start(_installPath, cmdLine);
+                Process.Start(_installPath, cmdLine)?.Dispose();
             }
             catch {
+                throw;
             }
             if (_onOpenCompleted != null) {
                 _onOpenCompleted(_currentRequestId, _currentPatient);

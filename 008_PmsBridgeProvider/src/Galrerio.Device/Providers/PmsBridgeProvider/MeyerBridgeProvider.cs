@@ -54,10 +54,11 @@ namespace Galrerio.Device.Meyer
 
             try
             {
-                Process.Start(_installPath, "--Ultimo");
+                Process.Start(_installPath, "--Ultimo")?.Dispose();
             }
             catch (Exception)
             {
+                throw;
             }
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }

@@ -60,9 +60,9 @@ namespace Galrerio.Device.Vatech
 
             try
             {
-                Process.Start(_installPath);
+                Process.Start(_installPath)?.Dispose();
             }
-            catch { }
+            catch { throw; }
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }
