@@ -126,7 +126,7 @@ namespace CoreMediaBridge.Hub
 
         private void Receive_ResponsePing(string response)
         {
-            _logger.Log(30, "Received ping");
+            _logger.Log(LogType.INFO, "Received ping");
             _azureLogger.TrackEvent("Received ping", new IDictionary<string, string>[]
             {
                 new Dictionary<string, string>
@@ -155,7 +155,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"_Receive_ResponsePing Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"_Receive_ResponsePing Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -190,7 +190,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"_InitScheduler Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"_InitScheduler Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -211,7 +211,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"_DisposeScheduler Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"_DisposeScheduler Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -234,7 +234,7 @@ namespace CoreMediaBridge.Hub
             {
                 if (!_checkPingTimer.Enabled)
                 {
-                    _logger.Log(30, "Start check ping timer");
+                    _logger.Log(LogType.INFO, "Start check ping timer");
                     _azureLogger.TrackEvent("Start check ping timer", new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -249,7 +249,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"_OnPingEvent Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"_OnPingEvent Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -282,7 +282,7 @@ namespace CoreMediaBridge.Hub
             {
                 if (!_isreconnect)
                 {
-                    _logger.Log(35, "Disconnected");
+                    _logger.Log(LogType.WARNING, "Disconnected");
                     _hubServerProvider.Connect();
                 }
             }
@@ -290,7 +290,7 @@ namespace CoreMediaBridge.Hub
 
         private void HubServerProviderOnConnectionError(object sender, EventArgs eventArgs)
         {
-            _logger.Log(35, "Connection error");
+            _logger.Log(LogType.WARNING, "Connection error");
             var status = _hubServerProvider.GetConnectionStatus();
             var exception = sender as Exception;
             if (status != (int)StatusEnum.OnRequest)
@@ -301,7 +301,7 @@ namespace CoreMediaBridge.Hub
 
         private void HubServerProviderOnConnectingError(object sender, EventArgs eventArgs)
         {
-            _logger.Log(35, "Connecting error");
+            _logger.Log(LogType.WARNING, "Connecting error");
         }
 
         public void SetMainForm(IMainForm form)
@@ -316,7 +316,7 @@ namespace CoreMediaBridge.Hub
 
         private void HubServerProviderOnAutoReconnecting(object sender, EventArgs eventArgs)
         {
-            _logger.Log(30, "Reconnect automatically");
+            _logger.Log(LogType.INFO, "Reconnect automatically");
             _azureLogger.TrackEvent("Reconnect automatically", new IDictionary<string, string>[]
             {
                 new Dictionary<string, string>
@@ -329,7 +329,7 @@ namespace CoreMediaBridge.Hub
             lock (_connectLocker)
             {
                 _isreconnect = true;
-                _logger.Log(30, "Reconnecting..");
+                _logger.Log(LogType.INFO, "Reconnecting..");
                 _azureLogger.TrackEvent("Reconnecting..", new IDictionary<string, string>[]
                 {
                     new Dictionary<string, string>
@@ -339,7 +339,7 @@ namespace CoreMediaBridge.Hub
                     GetAzureLogProperties()
                 });
                 _hubServerProvider.Reconnect();
-                _logger.Log(34, "Reconnect done.");
+                _logger.Log(LogType.DEBUG, "Reconnect done.");
                 _azureLogger.TrackEvent("Reconnect done.", new IDictionary<string, string>[]
                 {
                     new Dictionary<string, string>
@@ -354,7 +354,7 @@ namespace CoreMediaBridge.Hub
 
         private void HubServerProviderOnStopScheduler(object sender, EventArgs eventArgs)
         {
-            _logger.Log(30, "Stop ping timer and check ping timer");
+            _logger.Log(LogType.INFO, "Stop ping timer and check ping timer");
             try
             {
                 _scheduler.StopTimer(_pingTimer);
@@ -362,7 +362,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"HubServerProviderOnStopScheduler Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"HubServerProviderOnStopScheduler Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -405,7 +405,7 @@ namespace CoreMediaBridge.Hub
 
         public void Reconnect()
         {
-            _logger.Log(30, "Reconnect manually");
+            _logger.Log(LogType.INFO, "Reconnect manually");
             _azureLogger.TrackEvent("Reconnect manually", new IDictionary<string, string>[]
             {
                 new Dictionary<string, string>
@@ -418,7 +418,7 @@ namespace CoreMediaBridge.Hub
             lock (_connectLocker)
             {
                 _isreconnect = true;
-                _logger.Log(30, "Reconnecting..");
+                _logger.Log(LogType.INFO, "Reconnecting..");
                 _azureLogger.TrackEvent("Reconnecting..", new IDictionary<string, string>[]
                 {
                     new Dictionary<string, string>
@@ -428,7 +428,7 @@ namespace CoreMediaBridge.Hub
                     GetAzureLogProperties()
                 });
                 _hubServerProvider.Reconnect();
-                _logger.Log(34, "Reconnect done.");
+                _logger.Log(LogType.DEBUG, "Reconnect done.");
                 _azureLogger.TrackEvent("Reconnect done.", new IDictionary<string, string>[]
                 {
                     new Dictionary<string, string>
@@ -466,7 +466,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception exception)
             {
-                _logger.Log(32, $"Receive_BridgeRequestInit Exception, {exception.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"Receive_BridgeRequestInit Exception, {exception.GetBaseException()}");
                 _azureLogger.TrackException(exception.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -489,7 +489,7 @@ namespace CoreMediaBridge.Hub
                 _lastRequestTime = DateTime.Now;
             }
             var message = "";
-            _logger.Log(30, $"Received bridge init ({bId})");
+            _logger.Log(LogType.INFO, $"Received bridge init ({bId})");
             _azureLogger.TrackEvent($"Received bridge init ({bId})", new IDictionary<string, string>[]
             {
                 new Dictionary<string, string>
@@ -511,7 +511,7 @@ namespace CoreMediaBridge.Hub
                 if (device == null)
                 {
                     message = "Device not found! Please setup device before continue.";
-                    _logger.Log(32, "Received bridge init");
+                    _logger.Log(LogType.ERROR, "Received bridge init");
                     _azureLogger.TrackEvent("Received bridge init error: Device not found", new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -531,7 +531,7 @@ namespace CoreMediaBridge.Hub
                     {
                         if (task.IsFaulted)
                         {
-                            _logger.Log(32, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
+                            _logger.Log(LogType.ERROR, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
                             _azureLogger.TrackException(task.Exception?.GetBaseException(), new IDictionary<string, string>[]
                             {
                                 new Dictionary<string, string>
@@ -567,7 +567,7 @@ namespace CoreMediaBridge.Hub
                     {
                         if (task.IsFaulted)
                         {
-                            _logger.Log(32, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
+                            _logger.Log(LogType.ERROR, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
                             _azureLogger.TrackException(task.Exception?.GetBaseException(), new IDictionary<string, string>[]
                             {
                                 new Dictionary<string, string>
@@ -586,7 +586,7 @@ namespace CoreMediaBridge.Hub
                         }
                     });
 
-                    _logger.Log(30, $"Init Bridge Type: {type}, PatientId:{patientId}, PatientNo:{patientNo}");
+                    _logger.Log(LogType.INFO, $"Init Bridge Type: {type}, PatientId:{patientId}, PatientNo:{patientNo}");
                     _azureLogger.TrackEvent($"Init Bridge Type: {type}, PatientId:{patientId}, PatientNo:{patientNo}", new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -621,7 +621,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception ex)
             {
-                _logger.Log(32, $"There was an error received bridge init ({bId}): {ex.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"There was an error received bridge init ({bId}): {ex.GetBaseException()}");
                 _azureLogger.TrackException(ex.GetBaseException(), new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -638,7 +638,7 @@ namespace CoreMediaBridge.Hub
                         GetAzureLogProperties()
                     });
             }
-            _logger.Log(30, $"Received bridge init {patientId} {firstName} {lastName} {dateOfBirth:MMM-dd-yyyy}");
+            _logger.Log(LogType.INFO, $"Received bridge init {patientId} {firstName} {lastName} {dateOfBirth:MMM-dd-yyyy}");
             _azureLogger.TrackEvent($"Received bridge init {patientId} {firstName} {lastName} {dateOfBirth:MMM-dd-yyyy}", new IDictionary<string, string>[]
                     {
                         new Dictionary<string, string>
@@ -664,7 +664,7 @@ namespace CoreMediaBridge.Hub
         }
         public async void onDataTransferred(string requestId, Patient patient, TemporaryFile file)
         {
-            _logger.Log(30, $"Begin Data Transfer");
+            _logger.Log(LogType.INFO, $"Begin Data Transfer");
             _azureLogger.TrackEvent($"Begin Data Transfer", new IDictionary<string, string>[]
             {
                 new Dictionary<string, string>
@@ -684,7 +684,7 @@ namespace CoreMediaBridge.Hub
                 {
                     if (task.IsFaulted)
                     {
-                        _logger.Log(32, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
+                        _logger.Log(LogType.ERROR, "There was an error invoking bridge progress: " + task.Exception?.GetBaseException());
                         _azureLogger.TrackException(task.Exception?.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>
@@ -703,7 +703,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception ex)
             {
-                _logger.Log(32, $"There was an error uploading media: {ex.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"There was an error uploading media: {ex.GetBaseException()}");
                 _azureLogger.TrackException(ex.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>
@@ -726,7 +726,7 @@ namespace CoreMediaBridge.Hub
                     {
                         if (task.IsFaulted)
                         {
-                            _logger.Log(32, "There was an error invoking bridge report: " + task.Exception?.GetBaseException());
+                            _logger.Log(LogType.ERROR, "There was an error invoking bridge report: " + task.Exception?.GetBaseException());
                             _azureLogger.TrackException(task.Exception?.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>
@@ -746,7 +746,7 @@ namespace CoreMediaBridge.Hub
             }
             catch (Exception ex)
             {
-                _logger.Log(32, $"There was an error uploading media: {ex.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"There was an error uploading media: {ex.GetBaseException()}");
                 _azureLogger.TrackException(ex.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>
@@ -766,7 +766,7 @@ namespace CoreMediaBridge.Hub
                 }
                 catch (Exception exception)
                 {
-                    _logger.Log(32, "There was an error invoking bridge progress: " + exception.GetBaseException());
+                    _logger.Log(LogType.ERROR, "There was an error invoking bridge progress: " + exception.GetBaseException());
                 }
                 return;
             }
@@ -775,7 +775,7 @@ namespace CoreMediaBridge.Hub
                     _fileListView.AddLineItem(patient, file);
                 }
             } catch (Exception ex) {
-                _logger.Log(32, $"There was an error adding media to list: {ex.GetBaseException()}");
+                _logger.Log(LogType.ERROR, $"There was an error adding media to list: {ex.GetBaseException()}");
                 _azureLogger.TrackException(ex.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>
@@ -794,7 +794,7 @@ namespace CoreMediaBridge.Hub
 
         public async void onOpenCompleted(string requestId, Patient patient)
         {
-            _logger.Log(30, $"Application started");
+            _logger.Log(LogType.INFO, $"Application started");
             _azureLogger.TrackEvent($"Application started", new IDictionary<string, string>[]
                 {
                     new Dictionary<string, string>
@@ -812,7 +812,7 @@ namespace CoreMediaBridge.Hub
             {
                 if (task.IsFaulted)
                 {
-                    _logger.Log(32, "There was an error invoking bridge report: " + task.Exception?.GetBaseException());
+                    _logger.Log(LogType.ERROR, "There was an error invoking bridge report: " + task.Exception?.GetBaseException());
                     _azureLogger.TrackException(task.Exception?.GetBaseException(), new IDictionary<string, string>[]
                                 {
                                     new Dictionary<string, string>

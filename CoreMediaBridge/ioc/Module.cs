@@ -44,8 +44,8 @@ namespace CoreMediaBridge.ioc
             Bind<IClientLogger>().To<Log4NetLogger>().WithConstructorArgument("loggerName", "HubLogger");
             Bind<IAzureLogger>().To<AzureLogger>()
                 .WithConstructorArgument("environment", ConfigurationManager.AppSettings["Environment"])
-                .WithConstructorArgument("stagingInstrumentationKey", "<staging-instrumentation-key>")
-                .WithConstructorArgument("liveInstrumentationKey", "<live-instrumentation-key>")
+                .WithConstructorArgument("stagingInstrumentationKey", LogConstant.StagingInstrumentationKey)
+                .WithConstructorArgument("liveInstrumentationKey", LogConstant.LiveInstrumentationKey)
                 .WithConstructorArgument("disableAzureLog", Convert.ToBoolean(ConfigurationManager.AppSettings["AzureLogSandbox"]));
             Bind<IImageHelper>().To<ImageHelper>();
             Bind<IBlobStorageProvider>().To<BlobStorageProvider>();

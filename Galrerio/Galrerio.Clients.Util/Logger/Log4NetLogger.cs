@@ -29,7 +29,7 @@ namespace Galrerio.Clients.Util.Logger
 				_logDict[log].Invoke(message);
 			}
 			else
-				_logDict[35].Invoke(message);
+				_logDict[LogType.WARNING].Invoke(message);
 		}
 		private void Info(String message)
 		{
