@@ -155,7 +155,7 @@ namespace CoreMediaBridge.Menu
 
             //Check signalR availability
             var result = _hubClient.GetConnectionStatus();
-            Console.WriteLine($"Hub Connection: {result.ToString()}");
+            Console.WriteLine($"Hub Connection: {result}");
 
             if (result == 1 || result == 2) // 1: Connection opened || 2: Reconnecting
             {

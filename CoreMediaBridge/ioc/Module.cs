@@ -53,7 +53,7 @@ namespace CoreMediaBridge.ioc
             Bind<IJsonSerializeProvider>().To<JsonSerializeProvider>();
             Bind<IScheduler>().To<Scheduler>();
             var deviceSettingSection = (DeviceSettingSection)ConfigurationManager.GetSection("devices");
-            var deviceSettings = deviceSettingSection.Devices.Cast<IDeviceSetting>().Select(s => s).ToList();
+            var deviceSettings = deviceSettingSection.Devices.Cast<IDeviceSetting>().ToList();
             Bind<IApiClientTokenProvider>().To<ApiOAuthTokenProvider>().InSingletonScope().WithConstructorArgument("connectionUrl", ConfigurationManager.AppSettings["HubConnectionUrl"])
              .WithConstructorArgument("tokenEndPoint", ConfigurationManager.AppSettings["TokenServiceUrl"])
              .WithConstructorArgument("clientId", ConfigurationManager.AppSettings["ApiClientId"])

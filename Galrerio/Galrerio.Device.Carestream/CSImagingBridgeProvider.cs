@@ -45,7 +45,7 @@ namespace Galrerio.Device.Carestream
       {
         Process.Start(_installPath, startparam)?.Dispose();
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         throw;
       }
@@ -76,8 +76,7 @@ namespace Galrerio.Device.Carestream
 
     private string Tidy(string input)
     {
-      string trimmedInput = input.Replace("\"", "");
-      return trimmedInput;
+      return input.Replace("\"", "");
     }
 
     private static string QuoteArgument(string value)

@@ -41,7 +41,7 @@ namespace Galrerio.Device.Carestream
           writer.WriteLine("LASTNAME=" + Tidy(_currentPatient.Lastname, 255));
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         throw;
       }
@@ -50,7 +50,7 @@ namespace Galrerio.Device.Carestream
       {
         Process.Start(_installPath, "-I\"" + device.Setting + "\"")?.Dispose();
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         throw;
       }

@@ -56,8 +56,7 @@ namespace Galrerio.Device.Carestream {
         }
 
         private string Tidy(string input) {
-            var res = input.Replace(" ", "").Replace("\"", "");
-            return res;
+            return input.Replace(" ", "").Replace("\"", "");
         }
     }
 }

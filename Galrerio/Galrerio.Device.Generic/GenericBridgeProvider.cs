@@ -12,7 +12,7 @@ namespace Galrerio.Device.Generic
         string _currentRequestId;
         Patient _currentPatient;
         string _installPath;
-        Action<string, Entity.Clients.Medical.Patient> _onOpenCompleted;
+        Action<string, Patient> _onOpenCompleted;
 
         public void Open(string requestId, string patientId, string patientNo, string firstname, string lastname, DateTime? dateOfBirth, IDeviceSetting device, string outputPath = "")
         {
@@ -43,7 +43,7 @@ namespace Galrerio.Device.Generic
             }
         }
 
-        public void RegisterOpenCompleted(Action<string, Entity.Clients.Medical.Patient> onOpenCompleted)
+        public void RegisterOpenCompleted(Action<string, Patient> onOpenCompleted)
         {
             this._onOpenCompleted = onOpenCompleted;
         }

@@ -60,8 +60,8 @@ public class CliniviewBridgeProvider : IPmsBridgeProvider
     {
         if (string.IsNullOrWhiteSpace(input)) return input;
         string patNoStr = input.IndexOf("-") < 0 ? input : input.Substring(input.IndexOf("-")).Replace("-", "");
-        if (!string.IsNullOrWhiteSpace(patNoLength) && int.TryParse(patNoLength, out var newTotalLeght) && newTotalLeght > 1 && newTotalLeght < 20)
-            patNoStr = patNoStr.PadLeft(newTotalLeght, '0');
+        if (!string.IsNullOrWhiteSpace(patNoLength) && int.TryParse(patNoLength, out var length) && length > 1 && length < 20)
+            patNoStr = patNoStr.PadLeft(length, '0');
         return patNoStr;
     }
 }

@@ -32,7 +32,7 @@ namespace Galrerio.Device.Meyer
             _installPath = device.File;
             _iniFile = device.Setting;
 
-            string patientId1 = this.CleanId(_currentPatient.PatientNo, device.PatNoLength);
+            string cleanId = CleanId(_currentPatient.PatientNo, device.PatNoLength);
             var cultureInfo = new CultureInfo("es-ES");
             var dob = "";
             if (_currentPatient.DateOfBirth.HasValue)
@@ -43,7 +43,7 @@ namespace Galrerio.Device.Meyer
 [Patient]
 ";
             cop += "Name=" + Tidy(_currentPatient.Firstname) + " " + Tidy(_currentPatient.Lastname) + "\r\n";
-            cop += ("ID=" + patientId1 + "\r\n");
+            cop += ("ID=" + cleanId + "\r\n");
             cop += "Address=" + "\r\n";
             cop += "TelephoneNumbers=" + "\r\n";
             cop += ("BirthDate=" + dob + "\r\n");
@@ -72,21 +72,20 @@ namespace Galrerio.Device.Meyer
         {
             if (string.IsNullOrWhiteSpace(input)) return input;
 
-            string patientId1 = input.IndexOf("-") < 0 ? input : input.Substring(input.IndexOf("-")).Replace("-", "");
+            string output = input.IndexOf("-") < 0 ? input : input.Substring(input.IndexOf("-")).Replace("-", "");
 
             if (!string.IsNullOrWhiteSpace(patNoLength) && int.TryParse(patNoLength, out int length))
             {
                 if (length > 1 && length < 20)
-                    patientId1 = patientId1.PadLeft(length, '0');
+                    output = output.PadLeft(length, '0');
             }
 
-            return patientId1;
+            return output;
         }
 
         private string Tidy(string input)
         {
-            var ret = input.Replace(";", "");
-            return ret;
+            return input.Replace(";", "");
         }
     }
 }

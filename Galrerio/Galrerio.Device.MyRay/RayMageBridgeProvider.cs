@@ -62,8 +62,7 @@ namespace Galrerio.Device.MyRay {
         }
 
         private string Tidy(string input) {
-            var subInput = input.Replace(" ", "").Replace("\"", "");
-            return subInput;
+            return input.Replace(" ", "").Replace("\"", "");
         }
     }
 }

@@ -93,8 +93,7 @@ namespace Galrerio.Device.Scanora
 
         private string Tidy(string input)
         {
-            var output = input.Replace(";", "");
-            return output;
+            return input.Replace(";", "");
         }
     }
 }

@@ -47,20 +47,19 @@ namespace Galrerio.Device.Sopro
         private string CleanId(string input, string patNoLength)
         {
             if (String.IsNullOrWhiteSpace(input)) return input;
-            String o = input.IndexOf("-") < 0 ? input : input.Substring(input.IndexOf("-")).Replace("-","");
-            if (!String.IsNullOrWhiteSpace(patNoLength) && Int32.TryParse(patNoLength, out Int32 n2))
+            String output = input.IndexOf("-") < 0 ? input : input.Substring(input.IndexOf("-")).Replace("-","");
+            if (!String.IsNullOrWhiteSpace(patNoLength) && Int32.TryParse(patNoLength, out Int32 length))
             {
-                if (n2 > 1 && n2 < 20)
-                    o = o.PadLeft(n2, '0');
+                if (length > 1 && length < 20)
+                    output = output.PadLeft(length, '0');
             }
 
-            return o;
+            return output;
         }
 
         private string Tidy(string input)
         {
-            String o = input.Replace("\"", "");
-            return o;
+            return input.Replace("\"", "");
         }        
     }
 }

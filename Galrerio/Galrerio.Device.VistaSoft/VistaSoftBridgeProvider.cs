@@ -32,7 +32,7 @@ namespace Galrerio.Device.VistaSoft
             _iniFile = device.Setting;
             string patientNoClean = CleanId(_currentPatient.PatientNo, device.PatNoLength);
             string dob = "";
-            if (_currentPatient.DateOfBirth != null) dob = ((DateTime)_currentPatient.DateOfBirth).ToString("yyyyMMdd");
+            if (_currentPatient.DateOfBirth != null) dob = _currentPatient.DateOfBirth.Value.ToString("yyyyMMdd");
             string importData = "[Patient]\r\n";
             importData += "PVS=CORE_PRACTICE\r\n";
             importData += "BVS=DUERR_DENTAL_VISTASOFT\r\n";
@@ -73,8 +73,7 @@ namespace Galrerio.Device.VistaSoft
         }
         private string Tidy(string input)
         {
-            string output = input.Replace(";", "");
-            return output;
+            return input.Replace(";", "");
         }
     }
 }
