@@ -140,13 +140,13 @@ namespace Galrerio.MediaModule.ImageProcessing
                             case 0x4:  // 32-bit unsigned int
                                 return ExifIO.readUInt(item.Value.Value, 0, LittleEndian);
                             case 0x5:   // UnsignedRational
-                                return (double)ExifIO.readUInt(item.Value.Value, 0, LittleEndian) / (double)ExifIO.readUInt(item.Value.Value, 4, LittleEndian);
+                                return (double)ExifIO.readUInt(item.Value.Value, 0, LittleEndian) / ExifIO.readUInt(item.Value.Value, 4, LittleEndian);
                             case 0x8:   // 16-bit signed int
                                 return ExifIO.readShort(item.Value.Value, 0, LittleEndian);
                             case 0x9:   // 32-bit signed int
                                 return ExifIO.readInt(item.Value.Value, 0, LittleEndian);
                             case 0xA:   // SignedRational
-                                return (double)ExifIO.readInt(item.Value.Value, 0, LittleEndian) / (double)ExifIO.readInt(item.Value.Value, 4, LittleEndian);
+                                return (double)ExifIO.readInt(item.Value.Value, 0, LittleEndian) / ExifIO.readInt(item.Value.Value, 4, LittleEndian);
                             case 0xB:   // Float
                                 return ExifIO.readSingle(item.Value.Value, 0, LittleEndian);
                             case 0xC:   //Double
