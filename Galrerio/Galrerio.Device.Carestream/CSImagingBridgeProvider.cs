@@ -41,14 +41,7 @@ namespace Galrerio.Device.Carestream
         " -D" + QuoteArgument(cleanId);
 
 
-      try
-      {
-        Process.Start(_installPath, startparam)?.Dispose();
-      }
-      catch (Exception)
-      {
-        throw;
-      }
+      Process.Start(_installPath, startparam)?.Dispose();
 
       if (_onOpenCompleted != null)
       {

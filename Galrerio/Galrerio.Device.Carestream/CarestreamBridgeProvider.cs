@@ -31,29 +31,15 @@ namespace Galrerio.Device.Carestream
 
       _installPath = device.File;
       string cleanId = CleanId(_currentPatient.PatientNo, device.PatNoLength);
-      try
+      using (var writer = new StreamWriter(device.Setting, false))
       {
-        using (var writer = new StreamWriter(device.Setting, false))
-        {
-          writer.WriteLine("[PATIENT]");
-          writer.WriteLine("ID=" + cleanId);
-          writer.WriteLine("FIRSTNAME=" + Tidy(_currentPatient.Firstname, 255));
-          writer.WriteLine("LASTNAME=" + Tidy(_currentPatient.Lastname, 255));
-        }
-      }
-      catch (Exception)
-      {
-        throw;
+        writer.WriteLine("[PATIENT]");
+        writer.WriteLine("ID=" + cleanId);
+        writer.WriteLine("FIRSTNAME=" + Tidy(_currentPatient.Firstname, 255));
+        writer.WriteLine("LASTNAME=" + Tidy(_currentPatient.Lastname, 255));
       }
 
-      try
-      {
-        Process.Start(_installPath, "-I\"" + device.Setting + "\"")?.Dispose();
-      }
-      catch (Exception)
-      {
-        throw;
-      }
+      Process.Start(_installPath, "-I\"" + device.Setting + "\"")?.Dispose();
 
       if (_onOpenCompleted != null)
       {

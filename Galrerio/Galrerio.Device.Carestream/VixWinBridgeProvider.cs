@@ -24,19 +24,10 @@ namespace Galrerio.Device.Carestream {
             _installPath = device.File;
 
             var safeNo = CleanId(_currentPatient.PatientNo, device.PatNoLength);
-            var args = "";
-            try {
-                args = "-I " + safeNo;
-                args += " -N " + Tidy(_currentPatient.Firstname) + "^" + Tidy(_currentPatient.Lastname);
-            } catch (Exception) {
-                throw;
-            }
+            var args = "-I " + safeNo;
+            args += " -N " + Tidy(_currentPatient.Firstname) + "^" + Tidy(_currentPatient.Lastname);
 
-            try {
-                Process.Start(_installPath, args)?.Dispose();
-            } catch (Exception) {
-                throw;
-            }
+            Process.Start(_installPath, args)?.Dispose();
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }
 

@@ -31,11 +31,7 @@ namespace Galrerio.Device.Generic
                 lineContent += "\"" + $"{_currentPatient.DateOfBirth.Value.ToString(dateFormat)}" + "\"";
 
 
-            try
-            {
-                Process.Start(_installPath, lineContent)?.Dispose();
-            }
-            catch { throw; }
+            Process.Start(_installPath, lineContent)?.Dispose();
 
             if (_onOpenCompleted != null)
             {

@@ -23,14 +23,7 @@ public class CliniviewBridgeProvider : IPmsBridgeProvider
         string pmsPatNo = CleanId(_currentPatient.PatientNo, device.PatNoLength);
         var data =  $"{pmsPatNo};{_currentPatient.Firstname};{_currentPatient.Lastname};{pmsPatNo}";
         if (_currentPatient.DateOfBirth.HasValue) data += $";{string.Format(CultureInfo.InvariantCulture, "{0:dd/MM/yyyy}", _currentPatient.DateOfBirth.Value)}";
-        try
-        {
-            Process.Start(_infoFilePath, QuoteArgument(data))?.Dispose();
-        }
-        catch
-        {
-            throw;
-        }
+        Process.Start(_infoFilePath, QuoteArgument(data))?.Dispose();
 
         _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
     }

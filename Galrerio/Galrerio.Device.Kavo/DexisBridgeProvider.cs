@@ -32,14 +32,7 @@ public class DexisBridgeProvider : IPmsBridgeProvider
             if (_currentPatient.DateOfBirth.HasValue)
                 sw.WriteLine("BD=" + string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy}", _currentPatient.DateOfBirth.Value));
         }
-        try
-        {
-            Process.Start(_infoFilePath, $"\"@{device.Setting}\"")?.Dispose();
-        }
-        catch
-        {
-            throw;
-        }
+        Process.Start(_infoFilePath, $"\"@{device.Setting}\"")?.Dispose();
         _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
     }
 

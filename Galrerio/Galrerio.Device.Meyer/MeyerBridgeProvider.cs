@@ -52,14 +52,7 @@ namespace Galrerio.Device.Meyer
 
             File.WriteAllText(_iniFile, cop, Encoding.GetEncoding(1252));
 
-            try
-            {
-                Process.Start(_installPath, "--Ultimo")?.Dispose();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            Process.Start(_installPath, "--Ultimo")?.Dispose();
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }
 

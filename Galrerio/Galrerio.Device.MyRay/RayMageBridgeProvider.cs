@@ -32,12 +32,7 @@ namespace Galrerio.Device.MyRay {
                 cmdLine += (" /DATEB " + string.Format("{0:d,M,yyyy}", _currentPatient.DateOfBirth.Value));
 
 
-            try {
-                Process.Start(_installPath, cmdLine)?.Dispose();
-            }
-            catch {
-                throw;
-            }
+            Process.Start(_installPath, cmdLine)?.Dispose();
             if (_onOpenCompleted != null) {
                 _onOpenCompleted(_currentRequestId, _currentPatient);
             }

@@ -59,14 +59,7 @@ namespace Galrerio.Device.Scanora
             File.WriteAllText(_iniFile, iniContent, Encoding.GetEncoding(1252));
 
             /* Start Scanora */
-            try
-            {
-                System.Diagnostics.Process.Start(_installPath)?.Dispose();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            System.Diagnostics.Process.Start(_installPath)?.Dispose();
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }

@@ -27,14 +27,7 @@ namespace Galrerio.Device.Sopro
             String patId = CleanId(_currentPatient.PatientNo, device.PatNoLength);
             String par = " " + patId;
             par = par + " \"" + Tidy(_currentPatient.Lastname) + "\" \"" +  Tidy(_currentPatient.Firstname) + "\"";
-            try
-            {
-                System.Diagnostics.Process.Start(_installPath, par)?.Dispose();
-            }
-            catch
-            {
-                throw;
-            }
+            System.Diagnostics.Process.Start(_installPath, par)?.Dispose();
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }

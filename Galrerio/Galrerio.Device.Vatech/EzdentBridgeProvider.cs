@@ -58,11 +58,7 @@ namespace Galrerio.Device.Vatech
 
             File.WriteAllText(_linkageFile, sb.ToString());
 
-            try
-            {
-                Process.Start(_installPath)?.Dispose();
-            }
-            catch { throw; }
+            Process.Start(_installPath)?.Dispose();
 
             _onOpenCompleted?.Invoke(_currentRequestId, _currentPatient);
         }

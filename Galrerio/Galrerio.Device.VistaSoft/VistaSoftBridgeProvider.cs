@@ -44,14 +44,7 @@ namespace Galrerio.Device.VistaSoft
             importData += "ERRORTEXT=\r\n";
             importData += "READY=0\r\n";
             File.WriteAllText(_iniFile, importData, Encoding.GetEncoding(1252));
-            try
-            {
-                Process.Start(_installPath, "\"" + _iniFile + "\"")?.Dispose();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            Process.Start(_installPath, "\"" + _iniFile + "\"")?.Dispose();
             if (_onOpenCompleted != null)
             {
                 _onOpenCompleted(_currentRequestId, _currentPatient);
